@@ -55,6 +55,7 @@ public class NoiseManager : MonoBehaviour
 		// Clamp keeps threat from going negative, e.g. 0.05 minus 0.1 * 1s becomes 0 rather than
 		// -0.05.
 		currentThreatLevel = Mathf.Max(0, currentThreatLevel);
+		PlayHighThreatWarning();
 
 		//delete old noise event
 		noiseEvents.RemoveAll(noise => Time.time - noise.timestamp > noiseDecayTime);

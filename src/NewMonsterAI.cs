@@ -136,6 +136,7 @@ public class NewMonsterAI : MonoBehaviour
 
     void Update()
     {
+        UpdateSoundOcclusion();
         HandleFootsteps();
         timeSincePlayerDetected += Time.deltaTime;
 

@@ -165,6 +165,7 @@ public class NewPlayerMovement : MonoBehaviour
     private void Walking()
     {
         MovePlayer();
+        ApplyHoverForce();
         ApplyGroundCounterForce();
         rb.linearDamping = grounded ? groundDrag : floatingDrag;
     }

@@ -202,14 +202,20 @@ public class Menu : MonoBehaviour
             resolutionDropdown.ClearOptions();
 
             var uniqueResolutions = new List<string>();
+            var keptResolutions = new List<Resolution>();
             int currentResIndex = 0;
 
             for (int i = 0; i < availableResolutions.Length; i++)
             {
                 string option = string.Format("{0} x {1}", availableResolutions[i].width, availableResolutions[i].height);
                 // Screen.resolutions can list the same size at several refresh rates. Only the
-                // first occurrence of each size is kept as an option.
-                if (!uniqueResolutions.Contains(option)) uniqueResolutions.Add(option);
+                // first occurrence of each size is kept, as an option and in availableResolutions,
+                // so the dropdown's index picks the size it shows.
+                if (!uniqueResolutions.Contains(option))
+                {
+                    uniqueResolutions.Add(option);
+                    keptResolutions.Add(availableResolutions[i]);
+                }
 
                 if (availableResolutions[i].width == Screen.currentResolution.width &&
                     availableResolutions[i].height == Screen.currentResolution.height)
@@ -219,6 +225,7 @@ public class Menu : MonoBehaviour
                 }
             }
 
+            availableResolutions = keptResolutions.ToArray();
             resolutionDropdown.AddOptions(uniqueResolutions);
             resolutionDropdown.value = currentResIndex;
             resolutionDropdown.RefreshShownValue();

@@ -40,6 +40,7 @@ Host.Load(() =>
     body.layer = playerLayer;
     player = body.AddComponent<NewPlayerMovement>();
     player.groundMask = ~(1 << playerLayer);
+    player.groundCheckDistance = 0.3f;
     player.orientation = Make("Orientation", body.transform.position, body.transform).transform;
     player.cameraContainer = Make("CameraContainer", new Vector3(0f, 1.7f, 0f), body.transform);
     GameObject cam = Make("Camera", new Vector3(0f, 1.7f, 0f), player.cameraContainer.transform);

@@ -163,4 +163,50 @@ public class WaterTests : SceneTest
         Assert.True(Time.time - NoiseManager.Singleton.GetLastNoiseEvent().timestamp > 3f);
         Assert.False(game.menuScreen.activeSelf);
     }
+
+    [Fact]
+    public void DeathShowsTheMenuAndRestartResetsTheLevelThePlayerAndTheWater()
+    {
+        ScreenEffectManager effects = null;
+        Transform start = null;
+        Lake(new Vector3(0f, -0.3f, 0f), () =>
+        {
+            Box("Floor", new Vector3(30f, -0.5f, 0f), new Vector3(10f, 1f, 10f));
+            effects = Cam(player).gameObject.AddComponent<ScreenEffectManager>();
+            var quake = Obj("Quake", Vector3.zero).AddComponent<CameraShakeSource>();
+            quake.useDistance = false;
+            quake.playOnAwake = true;
+            var elevator = Obj("Elevator", Vector3.zero).AddComponent<ElevatorSceneManager>();
+            elevator.currentLevelScene = "Level1";
+            start = elevator.levelStartPoint = Obj("Start", new Vector3(30f, 1.1f, 0f)).transform;
+            start.rotation = Quaternion.Euler(0f, 90f, 0f);
+            Box("Spikes", new Vector3(0f, 0f, 4f), new Vector3(4f, 4f, 1f), trigger: true).gameObject.AddComponent<PlayerDeath>();
+        });
+        Cursor.lockState = CursorLockMode.Locked;
+        Action("Move").SetValue(new Vector2(0f, 1f));
+        Host.Run(1.5f);
+        Assert.True(game.menuScreen.activeSelf);
+        Assert.Equal("You died.", game.menuText.text);
+        Assert.Equal("death", game.audioSource.played.Single().name);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        Assert.True(player.Paused);
+        Assert.True(Get<bool>(diver, "inWaterZone"));
+        Assert.NotEmpty(Get<System.Collections.IDictionary>(effects, "shakeSources"));
+
+        Action("Move").SetValue(Vector2.zero);
+        game.Restart();
+        Assert.False(game.menuScreen.activeSelf);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Assert.Empty(Get<System.Collections.IDictionary>(effects, "shakeSources"));
+        Assert.Equal(new[] { "unload Level1", "load additive Level1" }, UnityEngine.SceneManagement.SceneManager.log);
+        Assert.True(player.transform.position == start.position);
+        Assert.Equal(0f, Quaternion.Angle(start.rotation, player.transform.rotation), 2);
+        Assert.False(player.Paused);
+        Assert.Equal(NewPlayerMovement.State.walking, player.state);
+        Assert.True(player.GetComponent<Rigidbody>().linearVelocity == Vector3.zero);
+        Assert.False(Get<bool>(diver, "inWaterZone"));
+        Host.Run(1f);
+        Assert.True(player.grounded);
+        Assert.True(Vector3.Distance(player.transform.position, start.position) < 0.1f);
+    }
 }

@@ -96,12 +96,12 @@ namespace UnityEngine
             for (float t = 0f; t < seconds - 1e-4f; t += dt) Frame(dt);
         }
 
-        internal static IEnumerable<T> SceneComponents<T>() =>
+        internal static List<T> SceneComponents<T>() =>
             objects.Where(g => g.InScene && g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
 
         static void Phase(string message)
         {
-            List<MonoBehaviour> behaviours = SceneComponents<MonoBehaviour>().ToList();
+            List<MonoBehaviour> behaviours = SceneComponents<MonoBehaviour>();
             foreach (MonoBehaviour b in behaviours)
                 if (!b.started && b.isActiveAndEnabled) { b.started = true; Send(b, "Start"); }
             foreach (MonoBehaviour b in behaviours)

@@ -7,7 +7,7 @@ using UnityEngine.InputSystem;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Space = 32, LeftShift = 304, LeftControl = 306 }
+    public enum KeyCode { Space = 32, LeftShift = 304, LeftControl = 306 }
 
     public static class Input
     {

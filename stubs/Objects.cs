@@ -28,7 +28,6 @@ namespace UnityEngine
         public override int GetHashCode() => id;
         public override string ToString() => name;
 
-        public static T Instantiate<T>(T original) where T : Object => Host.Clone(original, null, false, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Host.Clone(original, parent, false, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Host.Clone(original, null, true, (position, rotation));
@@ -69,7 +68,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         /// <summary>In the scene: not destroyed and not part of a prefab.</summary>
@@ -81,8 +79,10 @@ namespace UnityEngine
             bool wasActive = activeInHierarchy;
             active = value;
             if (!InScene || Host.loading || wasActive == activeInHierarchy) return;
+            // Deactivation reaches the whole subtree (OnDisable only where OnEnable ran); activation
+            // skips objects still hidden under an inactive parent.
             foreach (GameObject go in transform.Subtree().Select(t => t.gameObject))
-                if (go.active)
+                if (!value || go.activeInHierarchy)
                     foreach (Component c in go.components.ToList())
                         if (value) Host.Activate(c);
                         else Host.Deactivate(c, true);
@@ -119,7 +119,6 @@ namespace UnityEngine
         public GameObject gameObject { get => go; internal set => go = value; }
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
-        public string tag => go.tag;
         public T GetComponent<T>() => go.GetComponent<T>();
         public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();

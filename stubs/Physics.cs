@@ -25,7 +25,7 @@ namespace UnityEngine
             set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation;
         }
 
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public Quaternion rotation => transform.rotation;
         public Vector3 worldCenterOfMass => transform.position;
         public void MoveRotation(Quaternion rot) => transform.rotation = rot;
 
@@ -79,7 +79,6 @@ namespace UnityEngine
         /// <summary>The world-space shape as a closest-point function, fixed at the time of the call.</summary>
         internal abstract Func<Vector3, Vector3> Shape();
         public abstract Bounds bounds { get; }
-        public Vector3 ClosestPoint(Vector3 position) => Shape()(position);
 
         internal static Bounds Around(Vector3 c, Vector3 extents) => new Bounds { min = c - extents, max = c + extents };
         internal float MaxScale(bool withY = true)

@@ -47,7 +47,6 @@ public class MonsterTests : SceneTest
     MonsterSpawnPoint Point(Vector3 position)
     {
         GameObject go = Obj("SpawnPoint", position);
-        go.GetComponent<SphereCollider>();
         var point = go.AddComponent<MonsterSpawnPoint>();
         go.GetComponent<SphereCollider>().isTrigger = true;
         point.crawlDuration = 1f;

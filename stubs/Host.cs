@@ -214,7 +214,7 @@ namespace UnityEngine
             if (source is GameObject) return;
             for (Type t = source.GetType(); t != typeof(Object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.Attributes & (FieldAttributes.NotSerialized | FieldAttributes.InitOnly)) == 0 &&
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) &&
                         (f.IsPublic || f.IsDefined(typeof(SerializeField)) || t.Assembly == typeof(Object).Assembly))
                         f.SetValue(copy, Remap(f.GetValue(source), map));
         }

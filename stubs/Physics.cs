@@ -292,9 +292,8 @@ namespace UnityEngine
         static float Axis(Vector3 v, int i) => i == 0 ? v.x : i == 1 ? v.y : v.z;
 
         /// <summary>Convex shapes overlap when alternating closest points meet.</summary>
-        static bool Overlap(Collider a, Collider b)
+        static bool Overlap(Collider a, Bounds ba, Collider b, Bounds bb)
         {
-            Bounds ba = a.bounds, bb = b.bounds;
             if (ba.max.x < bb.min.x || bb.max.x < ba.min.x || ba.max.y < bb.min.y || bb.max.y < ba.min.y ||
                 ba.max.z < bb.min.z || bb.max.z < ba.min.z) return false;
             Func<Vector3, Vector3> ca = a.Shape(), cb = b.Shape();
@@ -314,13 +313,16 @@ namespace UnityEngine
         {
             foreach (Rigidbody rb in Host.SceneComponents<Rigidbody>()) rb.Integrate(dt);
             List<Collider> colliders = Host.SceneComponents<Collider>().Where(c => c.enabled).ToList();
+            // Each collider's body and bounds are found once per step, not once per pair.
+            Rigidbody[] bodies = colliders.Select(c => c.attachedRigidbody).ToArray();
+            Bounds[] bounds = colliders.Select(c => c.bounds).ToArray();
             var now = new Dictionary<(int, int), (Collider a, Collider b)>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
-                    if ((ra == null && rb == null) || ra == rb || !Overlap(a, b)) continue;
+                    Rigidbody ra = bodies[i], rb = bodies[j];
+                    if ((ra == null && rb == null) || ra == rb || !Overlap(a, bounds[i], b, bounds[j])) continue;
                     now[(Math.Min(a.id, b.id), Math.Max(a.id, b.id))] = (a, b);
                 }
             foreach (var pair in now)

@@ -48,7 +48,13 @@ namespace UnityEngine
             loading = true;
             try { build(); }
             finally { loading = false; }
-            foreach (GameObject go in objects.ToList())
+            ActivateAll(objects.ToList());
+        }
+
+        /// <summary>Awake and OnEnable for the components of those objects that are active in the scene.</summary>
+        static void ActivateAll(IEnumerable<GameObject> gameObjects)
+        {
+            foreach (GameObject go in gameObjects)
                 if (go.InScene && go.activeInHierarchy)
                     foreach (Component c in go.components.ToList()) Activate(c);
         }
@@ -181,9 +187,7 @@ namespace UnityEngine
             root.name = source.name + "(Clone)";
             if (parent != null) root.transform.SetParent(parent, false);
             if (setPose) root.transform.SetPositionAndRotation(pose.Value.position, pose.Value.rotation);
-            if (root.InScene && root.activeInHierarchy && !loading)
-                foreach (Transform t in root.transform.Subtree().Where(t => t.gameObject.activeInHierarchy))
-                    foreach (Component c in t.gameObject.components.ToList()) Activate(c);
+            if (!loading) ActivateAll(root.transform.Subtree().Select(t => t.gameObject).ToList());
             return (T)map[original];
         }
 

@@ -106,7 +106,7 @@ public class NewPlayerMovement : MonoBehaviour
 
     void Update()
     {
-        if (Paused) return;
+        if (Paused) { horizontalInput = verticalInput = 0f; return; }
 
         if (jumpCooldownTimer > 0f) jumpCooldownTimer -= Time.deltaTime;
 

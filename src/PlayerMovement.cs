@@ -80,6 +80,7 @@ public class PlayerMovement : MonoBehaviour
 	{
 		if (Paused)
 		{
+			horizontalInput = verticalInput = 0f;
 			return;
 		}
 

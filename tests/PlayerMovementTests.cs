@@ -115,10 +115,14 @@ public class PlayerMovementTests : SceneTest
     }
 
     [Fact]
-    public void NothingMovesWhilePaused()
+    public void APlayerPausedMidWalkComesToRestAndNothingMoves()
     {
         NewPlayerMovement player = OnFloor();
+        Action("Move").SetValue(new Vector2(0f, 1f));
+        Host.Run(1f);
         player.Paused = true;
+        Action("Move").SetValue(Vector2.zero);
+        Host.Run(1f);
         Vector3 start = player.transform.position;
         Quaternion view = player.cameraContainer.transform.rotation;
         Action("Move").SetValue(new Vector2(1f, 1f));
@@ -180,6 +184,12 @@ public class PlayerMovementTests : SceneTest
         Assert.False(Get<bool>(player, "readyToJump"));
         Host.Run(0.3f);
         Assert.True(Get<bool>(player, "readyToJump"));
+
+        // Paused mid-walk and let go, it slows as a released player does instead of walking on.
+        player.Paused = true;
+        Input.SetAxis("Vertical", 0f);
+        Host.Run(1f);
+        Assert.True(new Vector3(rb.linearVelocity.x, 0f, rb.linearVelocity.z).magnitude < walkSpeed / 2f);
     }
 
     [Fact]

@@ -43,11 +43,6 @@ public class NeonLightFlicker : MonoBehaviour
     private void OnDisable()
     {
         DisableAudio();
-
-        // Stopping the coroutine mid-flicker can leave the light dimmed and the model hidden, so
-        // both are restored here.
-        neonLight.intensity = normalIntensity;
-        model.enabled = true;
     }
 
     void OnTriggerEnter(Collider other)
@@ -96,6 +91,11 @@ public class NeonLightFlicker : MonoBehaviour
             StopCoroutine(flickerCoroutine);
             flickerCoroutine = null;
         }
+
+        // Stopping the coroutine mid-flicker can leave the light dimmed and the model hidden, so
+        // both are restored here.
+        neonLight.intensity = normalIntensity;
+        model.enabled = true;
 
         if (steamAudioSource != null) steamAudioSource.enabled = false;
         audioSource.Stop();

@@ -262,6 +262,15 @@ public class SceneryTests : SceneTest
         Assert.Equal(played, neon.audioSource.played.Count);
         Assert.Equal(10f, light.intensity);
 
+        // Leaving during a dip brings the light and the tube back.
+        player.transform.position = new Vector3(20f, 1.1f, 0f);
+        for (int i = 0; i < 120 && light.intensity == 10f; i++) Host.Frame(1f / 60f);
+        Assert.Equal(1f, light.intensity, 3);
+        player.transform.position = Vector3.up;
+        Host.Run(0.5f);
+        Assert.Equal(10f, light.intensity);
+        Assert.True(neon.model.enabled);
+
         ParticleSystem particles = drip.GetComponent<ParticleSystem>();
         Assert.Equal(ParticleSystemSimulationSpace.World, particles.main.simulationSpace);
         particles.Collide(floor, new Vector3(1f, 0f, 0f), new Vector3(2f, 0f, 0f));

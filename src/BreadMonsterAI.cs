@@ -273,8 +273,9 @@ public class BreadMonsterAI : MonoBehaviour
             float factorA = Quaternion.Angle(playerCam.rotation, lastPlayerCameraRotation);
             lastPlayerCameraRotation = playerCam.rotation;
             // The angle is divided by deltaTime to get degrees per second. Turning at 90 degrees/s
-            // with a weight of 0.02 gives a factor of 2.8.
-            float factorB = 1f + (factorA / Time.deltaTime) * cameraWeight;
+            // with a weight of 0.02 gives a factor of 2.8. A paused frame (deltaTime 0) counts no
+            // turn.
+            float factorB = 1f + (Time.deltaTime > 0f ? factorA / Time.deltaTime : 0f) * cameraWeight;
 
             detectionLevel += detectionBuildRate * stealthFactor * velocityFactor * factorB * Time.deltaTime;
         }

@@ -305,8 +305,9 @@ public class NewMonsterAI : MonoBehaviour
             float angle = Quaternion.Angle(playerCam.rotation, lastPlayerCameraRotation);
             lastPlayerCameraRotation = playerCam.rotation;
             // Dividing by deltaTime turns the per-frame angle into degrees per second, so at
-            // cameraWeight 0.02 a 90 deg/s turn gives a factor of 2.8 at any frame rate.
-            float turnFactor = 1f + (angle / Time.deltaTime) * cameraWeight;
+            // cameraWeight 0.02 a 90 deg/s turn gives a factor of 2.8 at any frame rate. A paused
+            // frame (deltaTime 0) counts no turn.
+            float turnFactor = 1f + (Time.deltaTime > 0f ? angle / Time.deltaTime : 0f) * cameraWeight;
 
             // Example: a standing player moving 4 m/s and not turning gives 50 * 1 * 1.6 * 1 = 80
             // units per second, so detection reaches 100 in about 1.25 s.

@@ -184,6 +184,8 @@ public class MonsterTests : SceneTest
         BreadMonsterAI monster = null;
         Level(() => monster = MonsterAt<BreadMonsterAI>(new Vector3(0f, 1.7f, 18f), 180f));
         monster.chaseChance = 1f;
+        // A paused frame (time scale zero) while seen must not stop detection building afterwards.
+        Host.Frame(0f);
         Assert.Equal(new[] { BreadMonsterAI.State.Wander, BreadMonsterAI.State.Search, BreadMonsterAI.State.Chase }, RunUntilChase(monster));
         Assert.Equal(new[] { "detected", "growl" }, monster.sfxSource.played.Select(c => c.name));
 
@@ -327,6 +329,7 @@ public class MonsterTests : SceneTest
             monster = MonsterAt<NewMonsterAI>(new Vector3(0f, 1.7f, 18f), 180f);
             monster.monsterMixer = mixer;
         });
+        Host.Frame(0f);
         var states = new List<NewMonsterAI.State>();
         for (int i = 0; i < 300 && monster.currentState != NewMonsterAI.State.Chase; i++)
         {

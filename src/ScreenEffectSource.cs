@@ -29,6 +29,7 @@ public abstract class ScreenEffectSource : MonoBehaviour
     private float targetIntensity = 0.0f;
     private bool isActive = false;
     private float rampTimer = 0.0f;
+    private float rampDownStartIntensity = 0.0f;
 
     protected abstract void ApplyEffect(float currentIntensity);
 
@@ -94,9 +95,9 @@ public abstract class ScreenEffectSource : MonoBehaviour
             // Treat ramp timer as an elapsed time counting upwards from 0 to rampDownTime
             rampTimer += Time.deltaTime;
             float t = Mathf.Clamp01(rampTimer / Mathf.Max(rampDownTime, 0.01f));
-            // The curve multiplies the previous frame's value, so the decay compounds frame by
-            // frame rather than following the curve shape directly.
-            currentIntensity = rampDownCurve.Evaluate(t) * currentIntensity;
+            // The curve scales the intensity the source had when it was stopped, so the decay
+            // follows the curve's shape over rampDownTime.
+            currentIntensity = rampDownCurve.Evaluate(t) * rampDownStartIntensity;
         }
         else
         {
@@ -121,5 +122,6 @@ public abstract class ScreenEffectSource : MonoBehaviour
         
         // Set a uniform rampTimer of 0
         rampTimer = 0f;
+        rampDownStartIntensity = currentIntensity;
     }
 }

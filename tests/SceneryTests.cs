@@ -76,7 +76,10 @@ public class SceneryTests : SceneTest
         Assert.Equal(0f, aberration.intensity.value);
         Assert.InRange(Blur, 0.01f, 0.4f);
         Assert.True(cam.localPosition == Vector3.zero);
-        Host.Run(1f);
+        // Halfway through rampDownTime the ease-out curve stands at half.
+        Host.Run(29f / 60f);
+        Assert.InRange(Blur, 0.18f, 0.22f);
+        Host.Run(0.6f);
         Assert.Equal(0f, Blur);
     }
 

@@ -88,6 +88,8 @@ public class MonsterSpawnerController : MonoBehaviour
         MonsterSpawnPoint spawnPoint = GetRandomSpawnPoint();
         if (spawnPoint != null)
             spawnPoint.SuperSpawnMonster();
+        else
+            isSpawning = false;
     }
     public void SpawnMonster(MonsterSpawnPoint forcedPoint = null, bool aggressive = false)
     {
@@ -150,19 +152,23 @@ public class MonsterSpawnerController : MonoBehaviour
             }
 
             // 1. ROOM WEIGHT (0.0 to 1.0) - Closer rooms = higher base weight
-            float distToPlayer = Vector3.Distance(player.position, point.transform.position);
+            // Without a player every point gets the same room weight.
+            float distToPlayer = player ? Vector3.Distance(player.position, point.transform.position) : 0f;
             // Example: a point 3 units away scores 1/sqrt(4) = 0.5; distance 0 scores 1.
             float roomWeight = 1f / Mathf.Sqrt(distToPlayer + 1f);
 
             // 2. NOISE WEIGHT - Calculate noise at this specific spawn point
             float localNoiseBonus = 0f;
-            foreach (var n in NoiseManager.Singleton.noiseEvents)
+            if (NoiseManager.Singleton)
             {
-                float distToNoise = Vector3.Distance(point.transform.position, n.location);
-                float falloff = 1f / Mathf.Sqrt(distToNoise + 1f); // Noise falloff math
-                // Each noise event adds its intensity scaled by the same inverse square root
-                // falloff, so one loud noise near a point can outweigh proximity.
-                localNoiseBonus += n.intensity * falloff;
+                foreach (var n in NoiseManager.Singleton.noiseEvents)
+                {
+                    float distToNoise = Vector3.Distance(point.transform.position, n.location);
+                    float falloff = 1f / Mathf.Sqrt(distToNoise + 1f); // Noise falloff math
+                    // Each noise event adds its intensity scaled by the same inverse square root
+                    // falloff, so one loud noise near a point can outweigh proximity.
+                    localNoiseBonus += n.intensity * falloff;
+                }
             }
 
             // 3. FUSE THEM: Add noise to the room weight. 

@@ -362,6 +362,10 @@ public class NewPlayerMovement : MonoBehaviour
 
     public void Reset()
     {
+        // Unity also sends Reset when the component is added or reset in the editor, before Start
+        // has set rb.
+        if (rb == null) return;
+
         rb.useGravity = true;
         state = State.walking;
         activeClimbZones = 0;

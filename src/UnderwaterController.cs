@@ -81,7 +81,7 @@ public class UnderwaterController: MonoBehaviour {
 
     /// <summary>
     /// Called by WaterZone on enter and exit; leaving clears both flags so no emerge sound plays on
-    /// exit.
+    /// exit, and stops the drowning sound.
     /// </summary>
     public void UpdateWaterStatus(bool insideZone, Collider waterCollider) {
         inWaterZone = insideZone;
@@ -90,6 +90,7 @@ public class UnderwaterController: MonoBehaviour {
         if (!insideZone) {
             isCameraUnderwater = false;
             wasCameraUnderwater = false;
+            drowningSource.Stop();
         }
     }
 
@@ -185,8 +186,8 @@ public class UnderwaterController: MonoBehaviour {
     }
 
     /// <summary>
-    /// Public and named Reset, so Unity also calls it when the component is reset in the editor,
-    /// where vignette may still be null.
+    /// Public and named Reset, so Unity also calls it when the component is added or reset in the
+    /// editor, before Start has read the profile; there it leaves the sound and visuals alone.
     /// </summary>
     public void Reset() {
         isDead = false;
@@ -197,6 +198,9 @@ public class UnderwaterController: MonoBehaviour {
 
         currentOxygen = maxOxygen;
 
+        if (vignette == null) return;
+
+        drowningSource.Stop();
         vignette.intensity.Override(defaultVignette);
         vignette.smoothness.Override(defaultVignetteSmoothness);
         colorAdjustments.saturation.Override(defaultSaturation);

@@ -1,10 +1,11 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 [RequireComponent(typeof(BoxCollider))]
 public class WaterCurrent: MonoBehaviour {
     /// <summary>
-    /// Applies a force each physics step to every non-kinematic and kinematic Rigidbody collider
-    /// staying in the trigger.
+    /// Applies a force each physics step, once per body, to the Rigidbody, non-kinematic or
+    /// kinematic, of every collider staying in the trigger.
     /// </summary>
     [Header("Current Settings")]
     public Vector3 flowDirection;
@@ -15,10 +16,17 @@ public class WaterCurrent: MonoBehaviour {
     [Header("Physics Tuning")]
     public ForceMode forceMode;
 
+    private readonly HashSet<Rigidbody> pushedThisStep = new HashSet<Rigidbody>();
+
+    private void FixedUpdate() {
+        pushedThisStep.Clear();
+    }
+
     private void OnTriggerStay(Collider other) {
-        // The force goes through per collider, so a body with several colliders in the zone is
-        // pushed once per collider.
-        if (other.TryGetComponent(out Rigidbody rb)) {
+        // The force goes to the collider's body, so a body with several colliders, or with
+        // colliders on child objects, is pushed once per physics step.
+        Rigidbody rb = other.attachedRigidbody;
+        if (rb != null && pushedThisStep.Add(rb)) {
             Vector3 activeDirection = localRotation
                                           ? transform.TransformDirection(flowDirection.normalized)
                                           : flowDirection.normalized;

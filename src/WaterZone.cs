@@ -126,7 +126,7 @@ public class WaterZone: MonoBehaviour {
             // enters each time.
             if (cachedPlayer == null) {
                 cachedPlayer = other.GetComponent<NewPlayerMovement>();
-                underwaterController = cachedPlayer.GetComponentInChildren<UnderwaterController>();
+                underwaterController = other.GetComponentInChildren<UnderwaterController>();
             }
 
             if (cachedPlayer != null) {

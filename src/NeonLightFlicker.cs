@@ -32,7 +32,7 @@ public class NeonLightFlicker : MonoBehaviour
     {
         neonLight = GetComponent<Light>();
         // Capture the designer-set intensity and volume before DisableAudio runs. Every flicker
-        // and OnDisable restore these values.
+        // and OnDisable restore the intensity, and EnableAudio the volume.
         normalIntensity = neonLight.intensity;
         normalVolume = audioSource.volume;
 
@@ -115,16 +115,18 @@ public class NeonLightFlicker : MonoBehaviour
             // been switched off meanwhile.
             if (neonLight.enabled && isAudioActive)
             {
+                // The hum stops for the dip; a zero volume would also mute the flicker clip played
+                // on the same source.
+                audioSource.Stop();
                 audioSource.PlayOneShot(flickerClips[UnityEngine.Random.Range(0, flickerClips.Length)]);
                 // For example, a normal intensity of 10 with minIntensityPercent 0.1 dips to 1.
                 neonLight.intensity = normalIntensity * minIntensityPercent;
-                audioSource.volume = 0f;
                 model.enabled = false;
 
                 yield return new WaitForSeconds(UnityEngine.Random.Range(minFlickerDuration, maxFlickerDuration));
                 
                 neonLight.intensity = normalIntensity;
-                audioSource.volume = normalVolume;
+                audioSource.Play();
                 model.enabled = true;
             }
         }

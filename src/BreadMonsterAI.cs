@@ -270,14 +270,14 @@ public class BreadMonsterAI : MonoBehaviour
         {
             float stealthFactor = playerMovement.crouching ? crouchMult : 1f;
             float velocityFactor = 1f + playerRb.linearVelocity.magnitude * velocityWeight;
-            float factorA = Quaternion.Angle(playerCam.rotation, lastPlayerCameraRotation);
+            float angle = Quaternion.Angle(playerCam.rotation, lastPlayerCameraRotation);
             lastPlayerCameraRotation = playerCam.rotation;
             // The angle is divided by deltaTime to get degrees per second. Turning at 90 degrees/s
             // with a weight of 0.02 gives a factor of 2.8. A paused frame (deltaTime 0) counts no
             // turn.
-            float factorB = 1f + (Time.deltaTime > 0f ? factorA / Time.deltaTime : 0f) * cameraWeight;
+            float turnFactor = 1f + (Time.deltaTime > 0f ? angle / Time.deltaTime : 0f) * cameraWeight;
 
-            detectionLevel += detectionBuildRate * stealthFactor * velocityFactor * factorB * Time.deltaTime;
+            detectionLevel += detectionBuildRate * stealthFactor * velocityFactor * turnFactor * Time.deltaTime;
         }
         else
         {

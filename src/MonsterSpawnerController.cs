@@ -73,7 +73,7 @@ public class MonsterSpawnerController : MonoBehaviour
                 isSpawning = true;
                 // This only starts the audio sequence at the chosen point; the monster is
                 // instantiated later by the spawn point.
-                SpawnMonsterTruc();
+                StartSpawnSequence();
             }
         }
     }
@@ -83,7 +83,7 @@ public class MonsterSpawnerController : MonoBehaviour
         nextSpawnTime = Random.Range(minSpawnDelay, maxSpawnDelay);
     }
 
-    void SpawnMonsterTruc()
+    void StartSpawnSequence()
     {
         MonsterSpawnPoint spawnPoint = GetRandomSpawnPoint();
         if (spawnPoint != null)

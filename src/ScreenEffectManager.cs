@@ -120,12 +120,12 @@ public class ScreenEffectManager : MonoBehaviour
             // Using local position ensures this shake is applied
             // safely on top of whatever global position the player is currently in.
             float shakeX = Random.Range(-0.5f, 0.5f) * totalShakeIntensity; 
-            float shakeZ = Random.Range(-0.5f, 0.5f) * totalShakeIntensity; 
-            float shakeY = Random.Range(-0.5f, 0.5f) * totalShakeIntensity;
+            float shakeY = Random.Range(-0.5f, 0.5f) * totalShakeIntensity; 
+            float shakeZ = Random.Range(-0.5f, 0.5f) * totalShakeIntensity;
 
             // Each frame the camera goes to a fresh random offset from the rest position, up to
             // ±0.5 on each axis at full intensity, with no smoothing between frames.
-            playerCam.transform.localPosition = originalCamPos + new Vector3(shakeX, shakeZ, shakeY);
+            playerCam.transform.localPosition = originalCamPos + new Vector3(shakeX, shakeY, shakeZ);
         }
         else
         {

@@ -324,8 +324,7 @@ public class BreadMonsterAI : MonoBehaviour
     {
         if (Vector3.Distance(transform.position, playerCam.position) > hearRange) return false;
         if (Physics.Linecast(transform.position, playerCam.position, visionMask)) return false;
-        Rigidbody pRb = player.GetComponent<Rigidbody>();
-        Vector3 hSpeed = new Vector3(pRb.linearVelocity.x, 0, pRb.linearVelocity.z);
+        Vector3 hSpeed = new Vector3(playerRb.linearVelocity.x, 0, playerRb.linearVelocity.z);
         // Only horizontal speed counts, so falling or jumping alone is never heard.
         return hSpeed.magnitude > hearVelocity;
     }

@@ -45,7 +45,7 @@ public class FootstepSoundPlayer : MonoBehaviour
                                                  Mathf.InverseLerp(minStepSpeed, maxStepSpeed, currentSpeed));
 
             // Step if the player has moved a significant distance since the last footstep
-            if ((Vector3.Distance(transform.position, lastStepPosition) > distanceThreshold))
+            if (Vector3.Distance(transform.position, lastStepPosition) > distanceThreshold)
             {
                 PlayRandomFootstep(currentSpeed);
                 // The step position is updated only when a step plays, so standing still or going

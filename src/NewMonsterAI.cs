@@ -364,7 +364,6 @@ public class NewMonsterAI : MonoBehaviour
             return false;
         else
         {
-            Rigidbody playerRb = player.GetComponent<Rigidbody>();
             Vector3 flatVelocity = new Vector3(playerRb.linearVelocity.x, 0f, playerRb.linearVelocity.z);
             // Only horizontal speed counts, so falling or jumping in place makes no sound, and
             // speed must be above hearVelocity, 4 m/s by default.

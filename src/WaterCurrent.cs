@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// Applies a force each physics step, once per body, to the Rigidbody, non-kinematic or
+/// kinematic, of every collider staying in the trigger.
+/// </summary>
 [RequireComponent(typeof(BoxCollider))]
 public class WaterCurrent: MonoBehaviour {
-    /// <summary>
-    /// Applies a force each physics step, once per body, to the Rigidbody, non-kinematic or
-    /// kinematic, of every collider staying in the trigger.
-    /// </summary>
     [Header("Current Settings")]
     public Vector3 flowDirection;
     
